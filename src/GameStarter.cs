@@ -31,9 +31,9 @@ public static class GameStarter
             if (File.Exists(path))
             {
                 var id = File.ReadAllText(path).Trim();
-                // "aldador" plus 32 hex characters gives 35 characters; any other content is
+                // "aldador" plus 32 hex characters gives 39 characters; any other content is
                 // regenerated.
-                if (id.StartsWith("aldador") && id.Length == 35) return id;
+                if (id.StartsWith("aldador") && id.Length == 39) return id;
             }
         }
         catch { }
