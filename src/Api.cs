@@ -66,14 +66,15 @@ public sealed class Api
 
     private async Task<T> Post<T>(string path, string login, string password, CancellationToken ct)
     {
-        // The send sits alone inside the try, so that transport failures map to s_noserver while
-        // HTTP error statuses get their own messages below.
+        // The send sits alone inside the try, so that transport failures and timeouts map to
+        // s_noserver while HTTP error statuses get their own messages below; a cancel propagates.
         HttpResponseMessage r;
         try
         {
             r = await http.PostAsJsonAsync(baseUrl + path, new { login, password }, ct);
         }
-        catch (Exception e) when (e is HttpRequestException or TaskCanceledException)
+        catch (Exception e) when (e is HttpRequestException ||
+                                   (e is TaskCanceledException && !ct.IsCancellationRequested))
         {
             throw new ApiException(Lang.T("s_noserver"));
         }

@@ -68,7 +68,8 @@ public static class GameStarter
                 if (ours && windowed)
                     return true;
             }
-            catch (Exception x) when (x is Win32Exception or UnauthorizedAccessException)
+            catch (Exception x)
+                when (x is Win32Exception or UnauthorizedAccessException or InvalidOperationException)
             { continue; }
             catch { return true; }
         }

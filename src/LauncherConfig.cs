@@ -14,14 +14,14 @@ public sealed class LauncherConfig
     /// </summary>
     public static string GameDir => AppContext.BaseDirectory;
 
-    public string Server { get; set; } = "http://api.game-server.example:8080";
+    public string Server { get; set; } = "https://api.game-server.example:8080";
     public string GameExe { get; set; } = "ModernCombatVersus.exe";
     public string PanelUrl { get; set; } = "";
     public string LastLogin { get; set; } = "";
     public string Language { get; set; } = "";
     public List<string> KeepLocal { get; set; } = new();
 
-    /// <summary>Região de matchmaking escolhida: "auto", "us" ou "sa".</summary>
+    /// <summary>Região de matchmaking escolhida: "auto" ou a chave de uma região do servidor.</summary>
     public string Region { get; set; } = "auto";
 
     public LauncherConfig() { }
@@ -101,7 +101,7 @@ public sealed class LauncherConfig
         {
             // A non-official host always shows the test label, whatever region is saved.
             if (!IsOfficial) return Lang.T("c_region_test");
-            if (Region == "us" || Region == "sa") return RegionLabel(Region);
+            if (Region is not ("auto" or "")) return RegionLabel(Region);
             if (AutoRegion == "us" || AutoRegion == "sa")
                 return RegionLabel(AutoRegion) + " (" + Lang.T("c_region_auto") + ")";
             return DisplayName;

@@ -112,8 +112,10 @@ public partial class LoginWindow : Window
     private string ServerLabel()
     {
         if (regionList == null) return cfg.DisplayName;
-        // Only "us" and "sa" count as explicit choices. Any other value is labelled as auto.
-        if (cfg.Region is "us" or "sa") return LauncherConfig.RegionLabel(cfg.Region) + PingText(cfg.Region);
+        // Any region other than "auto" is an explicit choice.
+        if (cfg.Region != "auto")
+            return LauncherConfig.RegionLabel(cfg.Region,
+                regionList.regions.FirstOrDefault(x => x.key == cfg.Region)?.name) + PingText(cfg.Region);
         return regionList.auto != null
             ? $"{Lang.T("c_region_auto")} ({LauncherConfig.RegionLabel(regionList.auto)}){PingText(regionList.auto)}"
             : Lang.T("c_region_auto");
@@ -126,7 +128,7 @@ public partial class LoginWindow : Window
         void Add(string key, string text)
         {
             var it = new MenuItem { Header = text, IsCheckable = true,
-                IsChecked = cfg.Region == key || (key == "auto" && cfg.Region is not ("us" or "sa")),
+                IsChecked = cfg.Region == key,
                 Style = (Style)FindResource("DarkMenuItem") };
             it.Click += (_, _) => { cfg.Region = key; cfg.Save(); ServerText.Text = ServerLabel(); };
             RegionMenu.Items.Add(it);
@@ -197,10 +199,9 @@ public partial class LoginWindow : Window
             }
 
             var result = await api.Login(login, pass, cts.Token);
-            // The region is sent only when the list loaded. Values other than "us" or "sa" are
-            // sent as "auto".
+            // The region is sent only when the list loaded.
             if (regionList != null)
-                await api.SetRegion(cfg.Region is "us" or "sa" ? cfg.Region : "auto", cts.Token);
+                await api.SetRegion(cfg.Region, cts.Token);
             cfg.LastLogin = login;
             cfg.Save();
             Result = result;

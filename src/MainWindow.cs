@@ -299,8 +299,7 @@ public partial class MainWindow : Window
         {
             Header = text,
             IsCheckable = true,
-            IsChecked = cfg.Region == key ||
-                        (key == "auto" && cfg.Region is not ("us" or "sa")),
+            IsChecked = cfg.Region == key,
             Style = (Style)FindResource("DarkMenuItem"),
         };
         item.Click += (_, _) =>
@@ -446,7 +445,7 @@ public partial class MainWindow : Window
             updated = true;
             SetState(State.Ready);
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException) when (ct.IsCancellationRequested)
         {
             SetTitle("t_cancelled");
             SetStatus(() => Lang.T("s_cancelled"));

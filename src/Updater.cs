@@ -135,7 +135,7 @@ public sealed class Updater
                 if (ok) ok = string.Equals(await Sha256(x.local, c), x.f.sha256, StringComparison.OrdinalIgnoreCase);
                 if (!ok) todo.Add(x.f);
                 var n = Interlocked.Increment(ref checkedCount);
-                throttle.Report(Lang.T("verifying_n", n, m.files.Count), (double)n / m.files.Count);
+                throttle.Report(Lang.T("verifying_n", n, entries.Count), (double)n / entries.Count);
             });
         // Starting largest files first avoids a single big file finishing alone at the end.
         var byteTarget = todo.OrderByDescending(f => f.size).ToList(); // biggest-first so the pool stays busy to the end

@@ -12,6 +12,8 @@ public class ConfigTests
         File.Delete(ConfigFile);
         var cfg = LauncherConfig.Load();
         Assert.Equal("auto", cfg.Region);
+        // The password goes to this server, so the default is encrypted.
+        Assert.StartsWith("https://", cfg.Server);
         using (var doc = JsonDocument.Parse(File.ReadAllText(ConfigFile)))
             Assert.Equal(cfg.Server, doc.RootElement.GetProperty("Server").GetString());
 
