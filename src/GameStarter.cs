@@ -86,7 +86,7 @@ public static class GameStarter
             ? Directory.GetDirectories(data).Where(d => Path.GetFileName(d).All(char.IsDigit)).ToList()
             : new List<string>();
         if (saves.Count == 0)
-            saves.Add(Path.Combine(data, "76561198000000001"));   // 1ª execução
+            saves.Add(Path.Combine(data, ShortPath.DefaultSteamId));   // 1ª execução
         foreach (var save in saves)
         {
             try

@@ -16,7 +16,7 @@ public static class ShortPath
     // Maximum length of the engine's data path
     const int MaxDataPath = 99;
 
-    const string DefaultSteamId = "76561198000000001";
+    public const string DefaultSteamId = "76561198000000001";
 
     // NTFS junction constants (Windows SDK)
     const uint GENERIC_WRITE = 0x40000000;
@@ -173,14 +173,12 @@ public static class ShortPath
         if (handle.IsInvalid) throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error(), "Nao foi possivel abrir a pasta para criar a juncao.");
 
         // The rebuilt reparse buffer places the \??\-prefixed form first (offset 0) as the name
-        // the file system follows, and the bare target second as the display name; the variable
-        // names are swapped relative to those roles.
-        var printName = @"\??\" + target;
-        var printNameBytes = Encoding.Unicode.GetBytes(printName);
-        var substituteNameBytes = Encoding.Unicode.GetBytes(target);
+        // the file system follows, and the bare target second as the display name.
+        var substituteNameBytes = Encoding.Unicode.GetBytes(@"\??\" + target);
+        var printNameBytes = Encoding.Unicode.GetBytes(target);
         // Mount-point reparse data: header(8) + SubstituteNameOffset/Length + PrintNameOffset/Length (8)
         // + PathBuffer (subst\0print\0)
-        var dataLen = 8 + printNameBytes.Length + 2 + substituteNameBytes.Length + 2;
+        var dataLen = 8 + substituteNameBytes.Length + 2 + printNameBytes.Length + 2;
         var buffer = new byte[8 + dataLen];
         using (var ms = new MemoryStream(buffer))
         using (var w = new BinaryWriter(ms))
@@ -191,12 +189,12 @@ public static class ShortPath
             w.Write((ushort)dataLen);
             w.Write((ushort)0);                         // reserved
             w.Write((ushort)0);                         // SubstituteNameOffset
-            w.Write((ushort)printNameBytes.Length);     // SubstituteNameLength
-            w.Write((ushort)(printNameBytes.Length + 2)); // PrintNameOffset (past the \0 after subst name)
-            w.Write((ushort)substituteNameBytes.Length); // PrintNameLength
-            w.Write(printNameBytes);
-            w.Write((ushort)0);                         // null terminator
+            w.Write((ushort)substituteNameBytes.Length); // SubstituteNameLength
+            w.Write((ushort)(substituteNameBytes.Length + 2)); // PrintNameOffset (past the \0 after subst name)
+            w.Write((ushort)printNameBytes.Length);     // PrintNameLength
             w.Write(substituteNameBytes);
+            w.Write((ushort)0);                         // null terminator
+            w.Write(printNameBytes);
             w.Write((ushort)0);                         // null terminator
         }
 
