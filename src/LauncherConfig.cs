@@ -123,8 +123,8 @@ public sealed class LauncherConfig
             !Uri.TryCreate(BaseUrl, UriKind.Absolute, out var server)) return text!;
         // The longest form is replaced first so that the full URL is removed before its authority
         // and host; otherwise a partial replacement would leave a scheme or port behind.
-        foreach (var darkCandidate in new[] { BaseUrl, server.Authority, server.Host })
-            text = text.Replace(darkCandidate, "o servidor",
+        foreach (var form in new[] { BaseUrl, server.Authority, server.Host })
+            text = text.Replace(form, "o servidor",
                                 StringComparison.OrdinalIgnoreCase);
         return text;
     }

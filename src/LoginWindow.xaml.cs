@@ -40,7 +40,7 @@ public partial class LoginWindow : Window
         LblUser.Text = Lang.T("l_user");
         LblPass.Text = Lang.T("l_pass");
         LblPass2.Text = Lang.T("l_pass2");
-        LblServerL.Text = Lang.T("l_server");
+        LblServer.Text = Lang.T("l_server");
         ServerText.Text = ServerLabel();
         ForgotBtn.Content = Lang.T("l_forgot");
         BackBtn.Content = Lang.T("l_back");
@@ -54,8 +54,8 @@ public partial class LoginWindow : Window
     private void Forgot_Click(object s, RoutedEventArgs e)
     {
         // A blank PanelUrl falls back to BaseUrl with "/panel" appended.
-        var path = string.IsNullOrWhiteSpace(cfg.PanelUrl) ? cfg.BaseUrl + "/panel" : cfg.PanelUrl;
-        try { Process.Start(new ProcessStartInfo(path) { UseShellExecute = true }); }
+        var url = string.IsNullOrWhiteSpace(cfg.PanelUrl) ? cfg.BaseUrl + "/panel" : cfg.PanelUrl;
+        try { Process.Start(new ProcessStartInfo(url) { UseShellExecute = true }); }
         catch (Exception ex) { ShowError(Lang.T("s_panel_fail", cfg.Scrub(ex.Message))); }
     }
 

@@ -283,17 +283,17 @@ public partial class MainWindow : Window
         var auto = regionList.auto;
         string autoText = auto == null ? Lang.T("c_region_auto")
             : Lang.T("c_region_auto") + " (" + LauncherConfig.RegionLabel(auto, null) + ")";
-        Ck("auto", autoText);
+        AddRegionItem("auto", autoText);
         // Only healthy regions are offered; "auto" is always the first entry.
         foreach (var r in regionList.regions.Where(r => r.healthy))
-            Ck(r.key, LauncherConfig.RegionLabel(r.key, r.name));
+            AddRegionItem(r.key, LauncherConfig.RegionLabel(r.key, r.name));
         RegionMenu.PlacementTarget = RegionBox;
         RegionMenu.Placement = PlacementMode.Bottom;
         RegionMenu.MinWidth = RegionBox.ActualWidth;
         RegionMenu.IsOpen = true;
     }
 
-    private void Ck(string key, string text)
+    private void AddRegionItem(string key, string text)
     {
         var item = new MenuItem
         {
@@ -312,7 +312,7 @@ public partial class MainWindow : Window
         RegionMenu.Items.Add(item);
     }
 
-    private async System.Threading.Tasks.Task MeasurePing()
+    private async Task MeasurePing()
     {
         try
         {
@@ -332,7 +332,7 @@ public partial class MainWindow : Window
         catch { ConnPing.Text = "-"; }
     }
 
-    private async System.Threading.Tasks.Task LoadRegionName()
+    private async Task LoadRegionName()
     {
         // Not tied to cts, so pressing Cancel does not abort the region lookup.
         var list = await api.GetRegions(CancellationToken.None);
@@ -351,10 +351,10 @@ public partial class MainWindow : Window
         state = s;
         PrimaryBtn.Style = (Style)FindResource(s == State.Ready ? "PlayButton" : "DarkButton");
         ApplyPrimaryButton();
-        var clip = (System.Windows.Media.Animation.Storyboard)FindResource("PulseAnim");
+        var pulse = (System.Windows.Media.Animation.Storyboard)FindResource("PulseAnim");
         // Begun as controllable, because Stop(this) only works on a storyboard started that way.
-        if (s == State.Ready) { PlayPulse.Visibility = Visibility.Visible; clip.Begin(this, true); }
-        else { clip.Stop(this); PlayPulse.Visibility = Visibility.Collapsed; }
+        if (s == State.Ready) { PlayPulse.Visibility = Visibility.Visible; pulse.Begin(this, true); }
+        else { pulse.Stop(this); PlayPulse.Visibility = Visibility.Collapsed; }
     }
 
     private void ApplyPrimaryButton()
@@ -391,7 +391,7 @@ public partial class MainWindow : Window
         }
     }
 
-    private async System.Threading.Tasks.Task CheckUpdates()
+    private async Task CheckUpdates()
     {
         // Each check gets a fresh token source; the previous one is disposed first so Cancel and
         // Closing always target the current run.
@@ -456,7 +456,7 @@ public partial class MainWindow : Window
         {
             SetTitle("t_failed");
             string detail = cfg.Scrub(ex.Message);
-            bool net = ex is System.Net.Http.HttpRequestException or SocketException
+            bool net = ex is HttpRequestException or SocketException
                      || (ex is TaskCanceledException && !ct.IsCancellationRequested);
             if (net) SetConn(false, "");
             SetStatus(() => net ? Lang.T("s_noserver") : detail, error: true);

@@ -138,10 +138,10 @@ public sealed class Updater
                 throttle.Report(Lang.T("verifying_n", n, entries.Count), (double)n / entries.Count);
             });
         // Starting largest files first avoids a single big file finishing alone at the end.
-        var byteTarget = todo.OrderByDescending(f => f.size).ToList(); // biggest-first so the pool stays busy to the end
-        long total = byteTarget.Sum(f => f.size), done = 0;
+        var downloads = todo.OrderByDescending(f => f.size).ToList(); // biggest-first so the pool stays busy to the end
+        long total = downloads.Sum(f => f.size), done = 0;
         var clock = Stopwatch.StartNew();
-        await Parallel.ForEachAsync(byteTarget, new ParallelOptions { MaxDegreeOfParallelism = ParallelDownloads, CancellationToken = ct }, async (f, c) =>
+        await Parallel.ForEachAsync(downloads, new ParallelOptions { MaxDegreeOfParallelism = ParallelDownloads, CancellationToken = ct }, async (f, c) =>
         {
             var local = SafePath(f.path);
             Directory.CreateDirectory(Path.GetDirectoryName(local)!);
@@ -191,7 +191,7 @@ public sealed class Updater
                 }
             }
         });
-        return byteTarget.Count;
+        return downloads.Count;
     }
 
     /// <summary>Coalesces progress reports so the UI is never flooded by parallel download loops.</summary>
