@@ -120,7 +120,7 @@ public static class GameStarter
         File.Move(tmp, file, overwrite: true);  // renomeação atômica
     }
 
-    /// <summary>Escreve o cabresto em um arquivo de argumentos e abre o jogo.</summary>
+    /// <summary>Escreve a sessão em um arquivo de argumentos e abre o jogo.</summary>
     public static async Task StartAsync(
         LauncherConfig cfg, LoginResult login, Action<string>? argsWritten = null)
     {

@@ -368,7 +368,7 @@ public static class Lang
     }
 
     /// <summary>
-    /// Language prefix used for the panel: country variants map to a
+    /// Language code written into the game's save: country variants map to a
     /// short code ("pt-BR" to "pt", "zh-CN" to "zh", "zh-TW" to "zt"),
     /// the rest keep their code.
     /// </summary>
